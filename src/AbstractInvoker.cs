@@ -129,7 +129,7 @@ namespace BELNEZA.Plugin
         /// </summary>
         public virtual int TypeID
         {
-            get { return (int)InvokerType.NONE; }
+            get { return (int)InvokerTypeID.ID_Implemented; }
         }
 
         /// <summary>

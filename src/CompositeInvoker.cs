@@ -21,7 +21,7 @@ namespace BELNEZA.Plugin
         {
             get
             {
-                return (int)InvokerType.Composite;
+                return (int)InvokerTypeID.ID_Composite;
             }
         }
 

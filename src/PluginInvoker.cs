@@ -362,7 +362,7 @@ namespace BELNEZA.Plugin
         {
             get
             {
-                return (int)InvokerType.Plugin;
+                return (int)InvokerTypeID.ID_Plugin;
             }
         }
 
