@@ -186,6 +186,7 @@ namespace BELNEZA.Plugin
         public void Insert(int pos, IInvokeObj invoker)
         {
             _invokers.Insert(pos, invoker);
+            invoker.BindInterop(this.Interop);
         }
 
         public void Remove(IInvokeObj invoker)
@@ -205,6 +206,7 @@ namespace BELNEZA.Plugin
                 oldInvoker.BeforeRemoved();
 
                 _invokers[pos] = newInvoker;
+                newInvoker.BindInterop(this.Interop);
 
                 // 添加了插件后的处理
                 newInvoker.AfterAdded();

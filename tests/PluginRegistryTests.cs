@@ -1,7 +1,10 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BELNEZA.Plugin.Example;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace BELNEZA.Plugin.Tests
@@ -13,11 +16,30 @@ namespace BELNEZA.Plugin.Tests
         {
             List<PluginInfo> infos = PluginScanner.ScanDll(typeof(Counter).Assembly.Location);
 
-            PluginInfo info = Assert.Single(infos);
-            Assert.Equal("计数", info.Name);
+            Assert.Equal(new[] { "等待交互", "计数" }, infos.Select(p => p.Name).OrderBy(p => p));
+            PluginInfo info = infos.Single(p => p.Name == "计数");
             Assert.Equal("记录执行与停止次数", info.Description);
             Assert.Equal(typeof(Counter).AssemblyQualifiedName, info.ReflectType);
             Assert.Equal(typeof(Counter).Assembly.FullName, info.AssemblyName);
+        }
+
+        [Fact]
+        public void ScanDll_PluginInItsOwnDllOutsideTheProgramFolder_IsFoundAndRuns()
+        {
+            string dllPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "External.dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(dllPath));
+            CompilerParameters parameters = new CompilerParameters(new[] { typeof(IExecuteObj).Assembly.Location }, dllPath);
+            CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                "[BELNEZA.Plugin.PluginType(Name = \"外部\")] public class External : BELNEZA.Plugin.AbstractExecuteObj {" +
+                " public override void DoSetting(string d) { }" +
+                " public override void Execute() { System.Console.WriteLine(\"外部插件读到井 \" + DataInterop.GetWellSigns()[0].Name); } }");
+            Assert.Empty(compiled.Errors);
+
+            PluginInfo info = Assert.Single(PluginScanner.ScanDll(dllPath));
+            InvokerPipe pipe = new InvokerPipe(false);
+            pipe.Add(new HostInvoker(info));
+
+            Assert.Contains("外部插件读到井 W1", Host.Output(pipe.Invoke));
         }
 
         [Fact]
@@ -63,10 +85,13 @@ namespace BELNEZA.Plugin.Tests
         [Fact]
         public void PluginInfo_ResolvesTypeAndOutputParameters()
         {
-            PluginInfo info = PluginScanner.ScanDll(typeof(Counter).Assembly.Location).Single();
+            PluginInfo info = PluginScanner.ScanDll(typeof(CurveAverage).Assembly.Location).Single(p => p.Name == "曲线平均值");
 
-            Assert.Equal(typeof(Counter), info.GetInstanceType());
-            Assert.Empty(info.GetOutputParam());
+            Assert.Equal(typeof(CurveAverage), info.GetInstanceType());
+            OutputParameterAttribute param = Assert.Single(info.GetOutputParam());
+            Assert.Equal(CurveAverage.AverageGuid, param.GUID);
+            Assert.Equal("平均值", param.Name);
+            Assert.Equal(typeof(double).FullName, param.TypeName);
         }
 
         [Fact]

@@ -1,0 +1,84 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BELNEZA.Plugin.Example;
+using Xunit;
+
+namespace BELNEZA.Plugin.Tests
+{
+    public class PipeTests
+    {
+        [Fact]
+        public void Pipe_RunsOnceOrAsLoopUntilStoppedAndAgain()
+        {
+            Counter.Executions = 0;
+            InvokerPipe once = new InvokerPipe(false);
+            once.Add(Host.Invoker<Counter>());
+            once.Invoke();
+            Assert.Equal(1, Counter.Executions);
+            Assert.False(once.IsRunning);
+
+            InvokerPipe loop = new InvokerPipe(true);
+            loop.Add(Host.Invoker<Counter>());
+            for (int run = 0; run < 2; ++run)
+            {
+                int before = Counter.Executions;
+                loop.Invoke();
+                Assert.True(loop.IsRunning);
+                Assert.True(SpinWait.SpinUntil(() => Counter.Executions >= before + 2, 5000));
+
+                loop.Stop();
+                Assert.False(loop.IsRunning);
+                int stopped = Counter.Executions;
+                Thread.Sleep(50);
+                Assert.Equal(stopped, Counter.Executions);
+            }
+        }
+
+        [Fact]
+        public void PipeManager_ALaterStartLoadsNestedPipesAndRunsThemAlike()
+        {
+            File.Delete(InvokePipeManager.CONFIG_FILE);
+            InvokePipeManager manager = new InvokePipeManager();
+            InvokerPipe pipe = new InvokerPipe(false) { Name = "保存的管线" };
+            CompositeInvoker nested = new CompositeInvoker { Name = "组合" };
+            HostInvoker producer = Host.Invoker<CurveAverage>();
+            pipe.Add(nested);
+            nested.Add(producer);
+            pipe.Add(Host.Invoker<PrintIntermediate>());
+            string output = Host.Output(pipe.Invoke);
+
+            manager.AddPipe(pipe);
+            manager.AddPipe(pipe);
+            manager.Save();
+
+            InvokePipeManager later = new InvokePipeManager();
+            InvokerPipe loaded = Assert.Single(later.GetPipes());
+            Assert.Same(loaded, later.GetPipe(pipe.ID));
+            Assert.Equal("保存的管线", loaded.Name);
+            CompositeInvoker loadedNested = Assert.IsType<CompositeInvoker>(loaded.GetInvokers()[0]);
+            Assert.Equal("组合", loadedNested.Name);
+            HostInvoker loadedProducer = Assert.IsType<HostInvoker>(loadedNested.GetInvokers().Single());
+            Assert.Equal(producer.Info.ID, loadedProducer.Info.ID);
+            Assert.Equal(pipe.GetIntermediateSigns().Single().GUID, loaded.GetIntermediateSigns().Single().GUID);
+            Assert.Equal(output, Host.Output(loaded.Invoke));
+
+            later.RemovePipe(loaded);
+            later.Save();
+            Assert.Empty(new InvokePipeManager().GetPipes());
+        }
+
+        [Fact]
+        public void PipeManager_FileThatCantBeRead_LogsAndLeavesAnEmptyList()
+        {
+            File.WriteAllText(InvokePipeManager.CONFIG_FILE, "<ArrayOfInvokerPipe><InvokerPipe");
+
+            InvokePipeManager manager = null;
+            string output = Host.Output(() => manager = new InvokePipeManager());
+
+            Assert.Empty(manager.GetPipes());
+            Assert.Contains("解析管线管理配置文件失败", output);
+            File.Delete(InvokePipeManager.CONFIG_FILE);
+        }
+    }
+}
