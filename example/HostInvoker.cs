@@ -28,6 +28,11 @@ namespace BELNEZA.Plugin.Example
         {
         }
 
+        protected HostInvoker(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+
         public override List<IWellSign> GetWellSigns()
         {
             return new List<IWellSign> { Well };

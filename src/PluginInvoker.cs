@@ -17,7 +17,7 @@ namespace BELNEZA.Plugin
         {
         }
 
-        private PluginInvoker(SerializationInfo info, StreamingContext context)
+        protected PluginInvoker(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
             int ver = info.GetInt32("PluginInvoker_ver");

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using BELNEZA.Plugin.Example;
 using Xunit;
@@ -79,6 +81,59 @@ namespace BELNEZA.Plugin.Tests
             Assert.Empty(manager.GetPipes());
             Assert.Contains("解析管线管理配置文件失败", output);
             File.Delete(InvokePipeManager.CONFIG_FILE);
+        }
+    
+        [Fact]
+        public void BinaryCopy_OfAPipeComesBackWholeAndRuns()
+        {
+            InvokerPipe pipe = new InvokerPipe(true) { Name = "循环管线" };
+            CompositeInvoker nested = new CompositeInvoker { Name = "组合" };
+            HostInvoker producer = Host.Invoker<CurveAverage>();
+            pipe.Add(nested);
+            nested.Add(producer);
+            pipe.Add(Host.Invoker<PrintIntermediate>());
+
+            InvokerPipe copy = Copy(pipe);
+            Assert.Equal(pipe.ID, copy.ID);
+            Assert.Equal("循环管线", copy.Name);
+            Assert.True(copy.RunAsLoop);
+            CompositeInvoker copiedNested = Assert.IsType<CompositeInvoker>(copy.GetInvokers()[0]);
+            Assert.Equal("组合", copiedNested.Name);
+            HostInvoker copiedProducer = Assert.IsType<HostInvoker>(copiedNested.GetInvokers().Single());
+            Assert.Equal(producer.ID, copiedProducer.ID);
+            Assert.Equal(producer.Info.ID, copiedProducer.Info.ID);
+
+            string guid = copy.GetIntermediateSigns().Single().GUID;
+            string output = Host.Output(() =>
+            {
+                copy.Invoke();
+                Assert.True(SpinWait.SpinUntil(() => null != copy.GetInvokerResult(guid), 5000));
+                copy.Stop();
+            });
+            Assert.Contains("中间数据: 62.5", output);
+
+            IntermediateDataSign sign = pipe.GetIntermediateSigns().Single();
+            IntermediateDataSign signCopy = Copy(sign);
+            Assert.Equal(new[] { sign.GUID, sign.Name, sign.GroupName, sign.InvokerID, sign.Category.ToString() },
+                new[] { signCopy.GUID, signCopy.Name, signCopy.GroupName, signCopy.InvokerID, signCopy.Category.ToString() });
+
+            List<IInvokerOutputParam> outputs = new List<IInvokerOutputParam>();
+            producer.GetOutputInfos(outputs);
+            ExecuteObjOutputParam param = (ExecuteObjOutputParam)outputs.Single();
+            ExecuteObjOutputParam paramCopy = Copy(param);
+            Assert.Equal(new[] { param.RegistID, param.OriginID, param.InvokerID, param.InvokerName, param.Name, param.TypeName },
+                new[] { paramCopy.RegistID, paramCopy.OriginID, paramCopy.InvokerID, paramCopy.InvokerName, paramCopy.Name, paramCopy.TypeName });
+        }
+
+        private static T Copy<T>(T obj)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, obj);
+                stream.Position = 0;
+                return (T)formatter.Deserialize(stream);
+            }
         }
     }
 }

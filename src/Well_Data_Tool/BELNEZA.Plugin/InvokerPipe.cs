@@ -33,6 +33,10 @@ namespace BELNEZA.Plugin
         {
             int version = info.GetInt32("InvokerPipe_ver");
             RunAsLoop = info.GetBoolean("run_as_loop");
+        }
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
             BindInterop(this);
         }
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
