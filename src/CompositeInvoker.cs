@@ -234,7 +234,12 @@ namespace BELNEZA.Plugin
         private void SyncExecuteInvoker(int pos)
         {    
             if (pos >= _invokers.Count)
+            {
+                // 已达到最大调用器索引（最后一个调用器等待交互后执行完毕）
+                if (null != AfterExecuted)
+                    AfterExecuted();
                 return;
+            }
 
             IInvokeObj invoker = _invokers[pos];
             invoker.Invoke();

@@ -38,6 +38,20 @@ namespace BELNEZA.Plugin.Tests
         }
 
         [Fact]
+        public void Pipe_WhoseLastPluginWaitsForInterop_RunsUntilItRaisesAfterExecuted()
+        {
+            InvokerPipe pipe = new InvokerPipe(false);
+            pipe.Add(Host.Invoker<CurveAverage>());
+            pipe.Add(Host.Invoker<Waiter>());
+
+            pipe.Invoke();
+            Assert.True(pipe.IsRunning);
+
+            Waiter.Current.DoAfterExecuted();
+            Assert.False(pipe.IsRunning);
+        }
+
+        [Fact]
         public void PipeManager_ALaterStartLoadsNestedPipesAndRunsThemAlike()
         {
             File.Delete(InvokePipeManager.CONFIG_FILE);
