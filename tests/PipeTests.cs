@@ -56,12 +56,7 @@ namespace BELNEZA.Plugin.Tests
         {
             File.Delete(InvokePipeManager.CONFIG_FILE);
             InvokePipeManager manager = new InvokePipeManager();
-            InvokerPipe pipe = new InvokerPipe(false) { Name = "保存的管线" };
-            CompositeInvoker nested = new CompositeInvoker { Name = "组合" };
-            HostInvoker producer = Host.Invoker<CurveAverage>();
-            pipe.Add(nested);
-            nested.Add(producer);
-            pipe.Add(Host.Invoker<PrintIntermediate>());
+            InvokerPipe pipe = NestedPipe(false);
             string output = Host.Output(pipe.Invoke);
 
             manager.AddPipe(pipe);
@@ -71,11 +66,7 @@ namespace BELNEZA.Plugin.Tests
             InvokePipeManager later = new InvokePipeManager();
             InvokerPipe loaded = Assert.Single(later.GetPipes());
             Assert.Same(loaded, later.GetPipe(pipe.ID));
-            Assert.Equal("保存的管线", loaded.Name);
-            CompositeInvoker loadedNested = Assert.IsType<CompositeInvoker>(loaded.GetInvokers()[0]);
-            Assert.Equal("组合", loadedNested.Name);
-            HostInvoker loadedProducer = Assert.IsType<HostInvoker>(loadedNested.GetInvokers().Single());
-            Assert.Equal(producer.Info.ID, loadedProducer.Info.ID);
+            Assert.Equal(Describe(pipe), Describe(loaded));
             Assert.Equal(pipe.GetIntermediateSigns().Single().GUID, loaded.GetIntermediateSigns().Single().GUID);
             Assert.Equal(output, Host.Output(loaded.Invoke));
 
@@ -100,22 +91,11 @@ namespace BELNEZA.Plugin.Tests
         [Fact]
         public void BinaryCopy_OfAPipeComesBackWholeAndRuns()
         {
-            InvokerPipe pipe = new InvokerPipe(true) { Name = "循环管线" };
-            CompositeInvoker nested = new CompositeInvoker { Name = "组合" };
-            HostInvoker producer = Host.Invoker<CurveAverage>();
-            pipe.Add(nested);
-            nested.Add(producer);
-            pipe.Add(Host.Invoker<PrintIntermediate>());
+            InvokerPipe pipe = NestedPipe(true);
 
             InvokerPipe copy = Copy(pipe);
-            Assert.Equal(pipe.ID, copy.ID);
-            Assert.Equal("循环管线", copy.Name);
             Assert.True(copy.RunAsLoop);
-            CompositeInvoker copiedNested = Assert.IsType<CompositeInvoker>(copy.GetInvokers()[0]);
-            Assert.Equal("组合", copiedNested.Name);
-            HostInvoker copiedProducer = Assert.IsType<HostInvoker>(copiedNested.GetInvokers().Single());
-            Assert.Equal(producer.ID, copiedProducer.ID);
-            Assert.Equal(producer.Info.ID, copiedProducer.Info.ID);
+            Assert.Equal(Describe(pipe), Describe(copy));
 
             string guid = copy.GetIntermediateSigns().Single().GUID;
             string output = Host.Output(() =>
@@ -132,11 +112,35 @@ namespace BELNEZA.Plugin.Tests
                 new[] { signCopy.GUID, signCopy.Name, signCopy.GroupName, signCopy.InvokerID, signCopy.Category.ToString() });
 
             List<IInvokerOutputParam> outputs = new List<IInvokerOutputParam>();
-            producer.GetOutputInfos(outputs);
+            pipe.GetOutputInfos(outputs);
             ExecuteObjOutputParam param = (ExecuteObjOutputParam)outputs.Single();
             ExecuteObjOutputParam paramCopy = Copy(param);
             Assert.Equal(new[] { param.RegistID, param.OriginID, param.InvokerID, param.InvokerName, param.Name, param.TypeName },
                 new[] { paramCopy.RegistID, paramCopy.OriginID, paramCopy.InvokerID, paramCopy.InvokerName, paramCopy.Name, paramCopy.TypeName });
+        }
+
+        /// <summary>
+        /// 管线：[组合[曲线平均值], 打印中间数据]
+        /// </summary>
+        private static InvokerPipe NestedPipe(bool runAsLoop)
+        {
+            InvokerPipe pipe = new InvokerPipe(runAsLoop) { Name = "管线" };
+            CompositeInvoker nested = new CompositeInvoker { Name = "组合" };
+            pipe.Add(nested);
+            nested.Add(Host.Invoker<CurveAverage>());
+            pipe.Add(Host.Invoker<PrintIntermediate>());
+            return pipe;
+        }
+
+        /// <summary>
+        /// 调用器树：类型、ID、名称、插件ID
+        /// </summary>
+        private static string Describe(IInvokeObj invoker)
+        {
+            string text = string.Join(" ", invoker.GetType().Name, invoker.ID, invoker.Name, (invoker as PluginInvoker)?.Info.ID);
+            if (invoker is CompositeInvoker composite)
+                text += " [" + string.Join(", ", composite.GetInvokers().Select(Describe)) + "]";
+            return text;
         }
 
         private static T Copy<T>(T obj)
