@@ -73,6 +73,7 @@ namespace BELNEZA.Plugin
             GroupName = reader.GetAttribute("group_name");
             Category = CategoryExtension.Parse(reader.GetAttribute("category"));
             TypeName = reader.GetAttribute("type_name");
+            reader.Skip();
         }
 
         public void WriteXml(XmlWriter writer)

@@ -30,7 +30,7 @@ namespace BELNEZA.Plugin
             base.GetObjectData(info, context);
 
             info.AddValue("PluginInvoker_ver", 1);
-            info.AddValue("plugin_id", Info.ID);
+            info.AddValue("plugin_id", Info?.ID);
         }
 
         public override void ReadXml(XmlReader reader)
@@ -63,7 +63,7 @@ namespace BELNEZA.Plugin
         {
             base.WriteXml(writer);
 
-            writer.WriteAttributeString("plugin_id", Info.ID);
+            writer.WriteAttributeString("plugin_id", Info?.ID);
 
             if (null != _outputParams)
             {
@@ -332,7 +332,7 @@ namespace BELNEZA.Plugin
             }
             catch (System.Exception ex)
             {
-                LogHelper.Instance.Error(string.Format(@"执行器实例化失败！ Name = {0} ID = {1}", Name, Info.ID), ex);
+                LogHelper.Instance.Error(string.Format(@"执行器实例化失败！ Name = {0} ID = {1}", Name, Info?.ID), ex);
             }
 
             return _instance;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
+using System.Xml.Serialization;
 using BELNEZA.Plugin.Example;
 using Xunit;
 
@@ -28,6 +29,8 @@ namespace BELNEZA.Plugin.Tests
                 loop.Invoke();
                 Assert.True(loop.IsRunning);
                 Assert.True(SpinWait.SpinUntil(() => Counter.Executions >= before + 2, 5000));
+                loop.Invoke(); // 运行中再次调用：停止后重新运行
+                Assert.True(loop.IsRunning);
 
                 loop.Stop();
                 Assert.False(loop.IsRunning);
@@ -67,12 +70,39 @@ namespace BELNEZA.Plugin.Tests
             InvokerPipe loaded = Assert.Single(later.GetPipes());
             Assert.Same(loaded, later.GetPipe(pipe.ID));
             Assert.Equal(Describe(pipe), Describe(loaded));
-            Assert.Equal(pipe.GetIntermediateSigns().Single().GUID, loaded.GetIntermediateSigns().Single().GUID);
+            IntermediateDataSign sign = pipe.GetIntermediateSigns().Single(), loadedSign = loaded.GetIntermediateSigns().Single();
+            Assert.Equal(new[] { sign.GUID, sign.Name }, new[] { loadedSign.GUID, loadedSign.Name });
+            List<IInvokerOutputParam> outputs = new List<IInvokerOutputParam>();
+            loaded.GetOutputInfos(outputs);
+            Assert.Equal(typeof(double).FullName, outputs.Single().TypeName);
             Assert.Equal(output, Host.Output(loaded.Invoke));
 
             later.RemovePipe(loaded);
             later.Save();
             Assert.Empty(new InvokePipeManager().GetPipes());
+        }
+
+        [Fact]
+        public void PipeManager_PipeWhosePluginIsNoLongerRegistered_LoadsFailsToInitAndIsSavedAgain()
+        {
+            File.Delete(InvokePipeManager.CONFIG_FILE);
+            InvokePipeManager manager = new InvokePipeManager();
+            InvokerPipe pipe = new InvokerPipe(false);
+            pipe.Add(Host.Invoker<Counter>());
+            manager.AddPipe(pipe);
+            manager.Save();
+            PluginHelper.Instance.RemovePluginInfo(Host.Info<Counter>());
+
+            InvokePipeManager later = new InvokePipeManager();
+            InvokerPipe loaded = later.GetPipes().Single();
+            Counter.Executions = 0;
+            Assert.Contains("执行器实例化失败", Host.Output(loaded.Invoke));
+            Assert.Equal(0, Counter.Executions);
+            Copy(loaded);
+
+            later.Save();
+            Assert.Equal(pipe.ID, new InvokePipeManager().GetPipes().Single().ID);
+            File.Delete(InvokePipeManager.CONFIG_FILE);
         }
 
         [Fact]
@@ -115,6 +145,11 @@ namespace BELNEZA.Plugin.Tests
             pipe.GetOutputInfos(outputs);
             ExecuteObjOutputParam param = (ExecuteObjOutputParam)outputs.Single();
             ExecuteObjOutputParam paramCopy = Copy(param);
+            XmlSerializer xml = new XmlSerializer(typeof(List<IntermediateDataSign>));
+            StringWriter signsXml = new StringWriter();
+            xml.Serialize(signsXml, new List<IntermediateDataSign> { sign, signCopy });
+            List<IntermediateDataSign> signsBack = (List<IntermediateDataSign>)xml.Deserialize(new StringReader(signsXml.ToString()));
+            Assert.Equal(new[] { sign.GUID, sign.GUID }, signsBack.Select(p => p.GUID));
             Assert.Equal(new[] { param.RegistID, param.OriginID, param.InvokerID, param.InvokerName, param.Name, param.TypeName },
                 new[] { paramCopy.RegistID, paramCopy.OriginID, paramCopy.InvokerID, paramCopy.InvokerName, paramCopy.Name, paramCopy.TypeName });
         }

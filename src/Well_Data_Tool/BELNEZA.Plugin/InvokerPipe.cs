@@ -89,6 +89,7 @@ namespace BELNEZA.Plugin
             {
                 LogHelper.Instance.WarnFormat("管线\"{0}\"正在执行中", Name);
                 Stop();
+                _isExecuting = 1;
             }
             Execute();
         }
@@ -175,7 +176,7 @@ namespace BELNEZA.Plugin
                 }
                 else
                 {
-                    sign.Name = string.Format("输出{0}", i + 1);
+                    sign.Name = string.Format("{0}-输出{1}", outputInfos[i].InvokerName, i + 1);
                 }
             }
             return _intermediateSigns;

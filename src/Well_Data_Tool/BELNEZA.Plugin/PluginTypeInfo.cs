@@ -49,6 +49,8 @@ namespace BELNEZA.Plugin
             if (reader.ReadToDescendant("Description"))
             {
                 Description = reader.ReadElementContentAsString();
+                if (reader.IsStartElement("TypeName"))
+                    TypeName = reader.ReadElementContentAsString();
                 reader.Read();
             }
         }
@@ -59,6 +61,7 @@ namespace BELNEZA.Plugin
             writer.WriteAttributeString("Name", Name);
             writer.WriteAttributeString("Category", Category.ToString());
             writer.WriteElementString("Description", Convert.ToString(Description));
+            writer.WriteElementString("TypeName", TypeName);
         }
     }
 }
