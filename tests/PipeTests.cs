@@ -145,13 +145,15 @@ namespace BELNEZA.Plugin.Tests
             pipe.GetOutputInfos(outputs);
             ExecuteObjOutputParam param = (ExecuteObjOutputParam)outputs.Single();
             ExecuteObjOutputParam paramCopy = Copy(param);
+            Assert.Equal(new[] { param.RegistID, param.OriginID, param.InvokerID, param.InvokerName, param.Name, param.TypeName },
+                new[] { paramCopy.RegistID, paramCopy.OriginID, paramCopy.InvokerID, paramCopy.InvokerName, paramCopy.Name, paramCopy.TypeName });
+
+            // 一组数据标识经XML往返
             XmlSerializer xml = new XmlSerializer(typeof(List<IntermediateDataSign>));
             StringWriter signsXml = new StringWriter();
             xml.Serialize(signsXml, new List<IntermediateDataSign> { sign, signCopy });
             List<IntermediateDataSign> signsBack = (List<IntermediateDataSign>)xml.Deserialize(new StringReader(signsXml.ToString()));
             Assert.Equal(new[] { sign.GUID, sign.GUID }, signsBack.Select(p => p.GUID));
-            Assert.Equal(new[] { param.RegistID, param.OriginID, param.InvokerID, param.InvokerName, param.Name, param.TypeName },
-                new[] { paramCopy.RegistID, paramCopy.OriginID, paramCopy.InvokerID, paramCopy.InvokerName, paramCopy.Name, paramCopy.TypeName });
         }
 
         /// <summary>
