@@ -15,7 +15,7 @@ namespace BELNEZA.Plugin
         private List<IInvokeObj> _invokers = null;
 
         [NonSerialized()]
-        private ExecuteMode _ecexcuteMode = ExecuteMode.BlockExecute;
+        private ExecuteMode _executeMode = ExecuteMode.BlockExecute;
 
         public override int TypeID
         {
@@ -40,7 +40,7 @@ namespace BELNEZA.Plugin
         /// </summary>
         public override ExecuteMode Mode
         {
-            get { return _ecexcuteMode; }
+            get { return _executeMode; }
         }
 
         public event Action AfterExecuted;
@@ -245,8 +245,8 @@ namespace BELNEZA.Plugin
             invoker.Invoke();
             
             // 获取插件的执行策略
-            _ecexcuteMode = invoker.Mode;
-            if (_ecexcuteMode == ExecuteMode.WaitForInterop)
+            _executeMode = invoker.Mode;
+            if (_executeMode == ExecuteMode.WaitForInterop)
             {
                 invoker.BindAfterExecuted(() => {
                     // 绑定之后统一执行需要执行完毕后执行的函数

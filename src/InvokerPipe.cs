@@ -131,10 +131,10 @@ namespace BELNEZA.Plugin
         public void RegistInvokerResult(string registID, object data)
         {
             invokerResults.AddOrUpdate(registID, k => data, (k, v) => { return data; });
-            List<IInvokeObj> invokerOjs = null;
-            if (_registDataUpdate.TryGetValue(registID, out invokerOjs))
+            List<IInvokeObj> invokers = null;
+            if (_registDataUpdate.TryGetValue(registID, out invokers))
             {
-                foreach (var item in invokerOjs)
+                foreach (var item in invokers)
                     item.AfterDataUpdated();
             }
         }

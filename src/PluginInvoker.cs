@@ -222,12 +222,12 @@ namespace BELNEZA.Plugin
         public void RegistIntermediatData(string guid, object data)
         {
             // 判断中间结果是否属于当前插件
-            ExecuteObjOutputParam callAssign = (from p in GetOutputParams()
-                                                where p.OriginID == guid
-                                                select p).FirstOrDefault();
-            if (null != callAssign)
+            ExecuteObjOutputParam outputParam = (from p in GetOutputParams()
+                                                 where p.OriginID == guid
+                                                 select p).FirstOrDefault();
+            if (null != outputParam)
             {
-                Interop.RegistInvokerResult(callAssign.RegistID, data);
+                Interop.RegistInvokerResult(outputParam.RegistID, data);
             }
         }
 
