@@ -46,7 +46,8 @@ namespace BELNEZA.Plugin
             TypeName = info.GetString("type_name");
         }
 
-        public void GetObjectData(SerializationInfo info, StreamingContext context)        {
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
             info.AddValue("IntermediateDataSign_ver", 1);
             
             info.AddValue("category", Category);

@@ -60,7 +60,7 @@ namespace BELNEZA.Plugin
             writer.WriteAttributeString("GUID", GUID);
             writer.WriteAttributeString("Name", Name);
             writer.WriteAttributeString("Category", Category.ToString());
-            writer.WriteElementString("Description", Convert.ToString(Description));
+            writer.WriteElementString("Description", Description);
             writer.WriteElementString("TypeName", TypeName);
         }
     }

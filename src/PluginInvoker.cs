@@ -371,7 +371,7 @@ namespace BELNEZA.Plugin
             get
             {
                 IExecuteObj instance = GetExecuteObj();
-                return null == instance ? base.Mode : _instance.Mode;
+                return null == instance ? base.Mode : instance.Mode;
             }
         }
 
